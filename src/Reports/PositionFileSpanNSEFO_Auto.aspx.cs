@@ -531,10 +531,10 @@ public partial class Reports_PositionFileSpanNSEFO_Auto : System.Web.UI.Page, Sy
             iend = 1;
             k = 1;
             k = 0;
-            // Walks backwards one day at a time from today until some .zip name contains "nsccl."
-            // plus that day as yyyyMMdd, e.g. 3 March 2024 gives "nsccl.20240303". If no listed
-            // zip carries any such date the loop never ends.
-            while (iend >= 1)
+            // Walks backwards one day at a time from today, for at most 30 days, until some .zip
+            // name contains "nsccl." plus that day as yyyyMMdd, e.g. 3 March 2024 gives
+            // "nsccl.20240303".
+            while (iend >= 1 && k > -30)
             {
                 string yr;
                 yr = DateTime.Now.AddDays(k).Year.ToString();
