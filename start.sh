@@ -28,7 +28,8 @@ mariadb spanfo < db/schema.sql
 
 start() {
     name=$1; shift
-    (cd "${DIR:-.}" && setsid "$@" > "$ROOT/var/$name.log" 2>&1 & echo $! > "$ROOT/var/$name.pid")
+    (cd "${DIR:-.}" && exec nohup "$@") > "var/$name.log" 2>&1 &
+    echo $! > "var/$name.pid"
 }
 start tds /usr/bin/python3 stubs/tds.py 14330
 start ftp /usr/bin/python3 -m pyftpdlib -i 127.0.0.1 -p 2121 -d var/ftp -u nsccl -P nsccl
