@@ -379,8 +379,8 @@ public partial class Reports_PositionFileSpanNSEFO_Auto : System.Web.UI.Page, Sy
             // Records the export through sp_Insert_ExportFiles, with the header row's file name
             // and rowno as the batch number.
             string connectionString = ConfigurationSettings.AppSettings["DBConnectionDefault"];
+            using (SqlConnection conn = new SqlConnection(connectionString))
             {
-                SqlConnection conn = new SqlConnection(connectionString);
                 conn.Open();
                 {
                     SqlCommand cmdapplyex = new SqlCommand("[sp_Insert_ExportFiles]", conn);
@@ -677,6 +677,7 @@ public partial class Reports_PositionFileSpanNSEFO_Auto : System.Web.UI.Page, Sy
         // Blocks the request until the calculator exits, so the summary exists before export is
         // enabled.
         YourPro.WaitForExit();
+        YourPro.Dispose();
         ScriptManager.RegisterStartupScript(this, this.GetType(), "Error", "Error('Summary File generated Successfully ');", true);
 
         // Export stays disabled from the first load until a full generate run reaches this point.
