@@ -282,7 +282,7 @@ public partial class Reports_PositionFileSpanNSEFO_Auto : System.Web.UI.Page, Sy
         }
     }
 
-    private void procedure()
+    private void ExportPosition()
     {
         fn_Client();
         using (SqlConnection cnn = new SqlConnection(ConfigurationManager.AppSettings["DBConnectionDefault"]))
@@ -351,7 +351,7 @@ public partial class Reports_PositionFileSpanNSEFO_Auto : System.Web.UI.Page, Sy
 
 
             // These ViewState keys are read later in the same request: NSE_InfluxFilePath by
-            // CreateSpanScriptFile, filespath by filegenerate().
+            // CreateSpanScriptFile, filespath by DownloadFile().
             this.ViewState["NSE_InfluxFilePath"] = filespath.ToString().Trim();
             this.ViewState["filespath"] = savefilepath.ToString().Trim();
             using (StreamWriter sw = new StreamWriter(filespath, false))
@@ -413,9 +413,9 @@ public partial class Reports_PositionFileSpanNSEFO_Auto : System.Web.UI.Page, Sy
     {
         try
         {
-            procedure();
+            ExportPosition();
 
-            ProcessOrdersAutomatically();
+            DownloadUpdatedFile();
 
             CreateSpanScriptFile();
             BatchFileCall();
@@ -427,7 +427,7 @@ public partial class Reports_PositionFileSpanNSEFO_Auto : System.Web.UI.Page, Sy
         }
 
     }
-    private void filegenerate()
+    private void DownloadFile()
     {
         String path = Server.MapPath("..\\" + this.ViewState["filespath"].ToString()) + ".xml";
         System.IO.FileInfo file = new System.IO.FileInfo(path);
@@ -444,12 +444,12 @@ public partial class Reports_PositionFileSpanNSEFO_Auto : System.Web.UI.Page, Sy
             Response.End();
         }
     }
-    public void ProcessOrdersAutomatically()
+    public void DownloadUpdatedFile()
     {
         string downloadpath = vDownloadFilePath;
         client ftp = new client(downloadpath, ftpUserName, ftpPassword);
         string[] fileArray = ftp.ListDirectory();
-        string fileupdated = ToDataTable(fileArray);
+        string fileupdated = GetUpdatedFileName(fileArray);
 
         string FileName_updated = "";
 
@@ -502,10 +502,10 @@ public partial class Reports_PositionFileSpanNSEFO_Auto : System.Web.UI.Page, Sy
         }
     }
     /// <summary>
-    /// Despite the name this returns a file name: the newest-timestamped zip among those dated on
-    /// the most recent day that has any.
+    /// Returns the name of the newest-timestamped zip among those dated on the most recent day
+    /// that has any.
     /// </summary>
-    public string ToDataTable(string[] input)
+    public string GetUpdatedFileName(string[] input)
     {
         DataTable datatableOne = new DataTable();
         System.Data.DataSet newDataSet = new System.Data.DataSet();
@@ -688,7 +688,7 @@ public partial class Reports_PositionFileSpanNSEFO_Auto : System.Web.UI.Page, Sy
     /// Response.End ends the request after the file is written, so nothing that follows a
     /// successful download runs.
     /// </summary>
-    private void filegenerate(string filename)
+    private void DownloadFile(string filename)
     {
         System.IO.FileInfo file = new System.IO.FileInfo(filename);
 
@@ -712,6 +712,6 @@ public partial class Reports_PositionFileSpanNSEFO_Auto : System.Web.UI.Page, Sy
     protected void BtnExport_Click(object sender, EventArgs e)
     {
         string Download_SummaryPath = vSpan_SummaryFilePath;
-        filegenerate(Download_SummaryPath);
+        DownloadFile(Download_SummaryPath);
     }
 }
