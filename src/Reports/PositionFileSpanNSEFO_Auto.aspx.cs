@@ -35,7 +35,7 @@ public partial class Reports_PositionFileSpanNSEFO_Auto : System.Web.UI.Page, Sy
     string vSpan_ScriptFilePath = System.Configuration.ConfigurationManager.AppSettings["Span_ScriptFile"].ToString().Trim();
     string vSpan_SummaryFilePath = System.Configuration.ConfigurationManager.AppSettings["Span_SummaryFile"].ToString().Trim();
     string vSpan_BatchFilePath = System.Configuration.ConfigurationManager.AppSettings["Span_BatchFilePath"].ToString().Trim();
-    string vFieStaticText = "nsccl.";
+    string vFileStaticText = "nsccl.";
 
     protected void Page_Load(object sender, EventArgs e)
     {
@@ -43,7 +43,7 @@ public partial class Reports_PositionFileSpanNSEFO_Auto : System.Web.UI.Page, Sy
         // runs in this request.
         if (HttpContext.Current.Session["userid"] == null)
         {
-            Page.ClientScript.RegisterStartupScript(this.GetType(), "SighOff", "<script>SignOff();</script>");
+            Page.ClientScript.RegisterStartupScript(this.GetType(), "SignOff", "<script>SignOff();</script>");
         }
         if (!IsPostBack)
         {
@@ -559,7 +559,7 @@ public partial class Reports_PositionFileSpanNSEFO_Auto : System.Web.UI.Page, Sy
                     dt_num = DateTime.Now.AddDays(k).Day.ToString();
                 }
                 string strsearch;
-                strsearch = vFieStaticText + (yr + mn + dt_num).ToString();
+                strsearch = vFileStaticText + (yr + mn + dt_num).ToString();
                 DataView view1 = new DataView(dtresult1);
                 view1.RowFilter = "FileName LIKE '%" + strsearch + "%'";
                 if (view1.ToTable().Rows.Count > 0)
@@ -669,15 +669,15 @@ public partial class Reports_PositionFileSpanNSEFO_Auto : System.Web.UI.Page, Sy
     }
     private void BatchFileCall()
     {
-        System.Diagnostics.Process YourPro = null;
-        YourPro = new System.Diagnostics.Process();
-        YourPro.StartInfo.FileName = vSpan_BatchFilePath;
-        YourPro.StartInfo.CreateNoWindow = false;
-        YourPro.Start();
+        System.Diagnostics.Process spanProcess = null;
+        spanProcess = new System.Diagnostics.Process();
+        spanProcess.StartInfo.FileName = vSpan_BatchFilePath;
+        spanProcess.StartInfo.CreateNoWindow = false;
+        spanProcess.Start();
         // Blocks the request until the calculator exits, so the summary exists before export is
         // enabled.
-        YourPro.WaitForExit();
-        YourPro.Dispose();
+        spanProcess.WaitForExit();
+        spanProcess.Dispose();
         ScriptManager.RegisterStartupScript(this, this.GetType(), "Error", "Error('Summary File generated Successfully ');", true);
 
         // Export stays disabled from the first load until a full generate run reaches this point.
