@@ -69,8 +69,7 @@ public partial class Reports_PositionFileSpanNSEFO_Auto : System.Web.UI.Page, Sy
     /// </summary>
     void ICallbackEventHandler.RaiseCallbackEvent(string eventArgument)
     {
-        string filter = eventArgument.ToString();
-        string[] ourfilter = filter.Split('~');
+        string[] ourfilter = eventArgument.Split('~');
         string[] values = ourfilter[1].Split(',');
         string ID, WhichCall;
         WhichCall = "";
@@ -189,10 +188,9 @@ public partial class Reports_PositionFileSpanNSEFO_Auto : System.Web.UI.Page, Sy
                     if (ddlgrouptype.SelectedItem.Value.ToString() != "0")
                     {
 
-                        DataTable dtcontact = new DataTable();
                         // The group type name has its quotes doubled because it is put inside a
                         // quoted SQL literal.
-                        dtcontact = oDBEngine.GetDataTable("tbl_master_contact", "cnt_internalID", " cnt_internalId like 'CL%' and cnt_internalid in(select grp_contactid from tbl_trans_group where  grp_groupmaster in(select gpm_id from tbl_master_groupmaster where gpm_type='" + ddlgrouptype.SelectedItem.Text.ToString().Replace("'", "''") + "'))");
+                        DataTable dtcontact = oDBEngine.GetDataTable("tbl_master_contact", "cnt_internalID", " cnt_internalId like 'CL%' and cnt_internalid in(select grp_contactid from tbl_trans_group where  grp_groupmaster in(select gpm_id from tbl_master_groupmaster where gpm_type='" + ddlgrouptype.SelectedItem.Text.ToString().Replace("'", "''") + "'))");
                         if (dtcontact.Rows.Count > 0)
                         {
                             for (int d = 0; d < dtcontact.Rows.Count; d++)
@@ -214,8 +212,7 @@ public partial class Reports_PositionFileSpanNSEFO_Auto : System.Web.UI.Page, Sy
                 }
                 else
                 {
-                    DataTable dtcontact = new DataTable();
-                    dtcontact = oDBEngine.GetDataTable("tbl_master_contact", "cnt_internalID", " cnt_internalId like 'CL%' and cnt_internalid in(select grp_contactid from tbl_trans_group where grp_groupmaster in(" + SafeIdList(HiddenField_Group.Value.ToString().Trim()) + "))");
+                    DataTable dtcontact = oDBEngine.GetDataTable("tbl_master_contact", "cnt_internalID", " cnt_internalId like 'CL%' and cnt_internalid in(select grp_contactid from tbl_trans_group where grp_groupmaster in(" + SafeIdList(HiddenField_Group.Value.ToString().Trim()) + "))");
                     if (dtcontact.Rows.Count > 0)
                     {
                         for (int d = 0; d < dtcontact.Rows.Count; d++)
@@ -236,10 +233,9 @@ public partial class Reports_PositionFileSpanNSEFO_Auto : System.Web.UI.Page, Sy
             else if (rdbranchAll.Checked == true)
             {
 
-                DataTable dtcontact = new DataTable();
                 // The branch list comes from the session as is and is not passed through
                 // SafeIdList.
-                dtcontact = oDBEngine.GetDataTable("tbl_master_contact", "cnt_internalID", " cnt_internalId like 'CL%'  and cnt_branchid in(" + Session["userbranchHierarchy"].ToString() + ")");
+                DataTable dtcontact = oDBEngine.GetDataTable("tbl_master_contact", "cnt_internalID", " cnt_internalId like 'CL%'  and cnt_branchid in(" + Session["userbranchHierarchy"].ToString() + ")");
                 if (dtcontact.Rows.Count > 0)
                 {
                     for (int d = 0; d < dtcontact.Rows.Count; d++)
@@ -258,8 +254,7 @@ public partial class Reports_PositionFileSpanNSEFO_Auto : System.Web.UI.Page, Sy
             }
             else
             {
-                DataTable dtcontact = new DataTable();
-                dtcontact = oDBEngine.GetDataTable("tbl_master_contact", "cnt_internalID", " cnt_internalId like 'CL%' and cnt_branchid in(" + SafeIdList(HiddenField_Branch.Value.ToString().Trim()) + ")");
+                DataTable dtcontact = oDBEngine.GetDataTable("tbl_master_contact", "cnt_internalID", " cnt_internalId like 'CL%' and cnt_branchid in(" + SafeIdList(HiddenField_Branch.Value.ToString().Trim()) + ")");
                 if (dtcontact.Rows.Count > 0)
                 {
                     for (int d = 0; d < dtcontact.Rows.Count; d++)
@@ -455,11 +450,10 @@ public partial class Reports_PositionFileSpanNSEFO_Auto : System.Web.UI.Page, Sy
 
         if (fileupdated != "")
         {
-            FileName_updated = Convert.ToString(fileupdated);
+            FileName_updated = fileupdated;
 
             string ftpPath = vDownloadFilePath + FileName_updated;
             string LocalPath = vNSEFile_zip + FileName_updated;
-            string ftpfilepath = @ftpPath;
 
             // Removes any earlier copy with the same name so File.Create starts from an empty
             // file.
@@ -470,7 +464,7 @@ public partial class Reports_PositionFileSpanNSEFO_Auto : System.Web.UI.Page, Sy
             using (WebClient request = new WebClient())
             {
                 request.Credentials = new NetworkCredential(ftpUserName, ftpPassword);
-                byte[] fileData = request.DownloadData(@ftpfilepath);
+                byte[] fileData = request.DownloadData(ftpPath);
                 using (FileStream file = File.Create(LocalPath))
                 {
                     file.Write(fileData, 0, fileData.Length);
@@ -512,7 +506,6 @@ public partial class Reports_PositionFileSpanNSEFO_Auto : System.Web.UI.Page, Sy
         DataTable table = newDataSet.Tables.Add();
         table.Columns.Add("FileName");
         int j = 0;
-        j = 0;
         while (input.Length > j)
         {
             table.Rows.Add(input[j]);
@@ -520,28 +513,20 @@ public partial class Reports_PositionFileSpanNSEFO_Auto : System.Web.UI.Page, Sy
         }
         DataView view = new DataView(table);
         view.RowFilter = "FileName LIKE '*.zip'";
-        DataTable dtresult1 = new DataTable();
-        dtresult1 = view.ToTable();
-        string str;
-        str = "";
+        DataTable dtresult1 = view.ToTable();
+        string str = "";
         if (dtresult1.Rows.Count > 0)
         {
-            int iend;
-            int k;
-            iend = 1;
-            k = 1;
-            k = 0;
+            int iend = 1;
+            int k = 0;
             // Walks backwards one day at a time from today, for at most 30 days, until some .zip
             // name contains "nsccl." plus that day as yyyyMMdd, e.g. 3 March 2024 gives
             // "nsccl.20240303".
             while (iend >= 1 && k > -30)
             {
-                string yr;
-                yr = DateTime.Now.AddDays(k).Year.ToString();
-                string mn;
-                mn = "";
-                string dt_num;
-                dt_num = "";
+                string yr = DateTime.Now.AddDays(k).Year.ToString();
+                string mn = "";
+                string dt_num = "";
                 if (DateTime.Now.AddDays(k).Month <= 9)
                 {
                     mn = "0" + DateTime.Now.AddDays(k).Month.ToString();
@@ -558,8 +543,7 @@ public partial class Reports_PositionFileSpanNSEFO_Auto : System.Web.UI.Page, Sy
                 {
                     dt_num = DateTime.Now.AddDays(k).Day.ToString();
                 }
-                string strsearch;
-                strsearch = vFileStaticText + (yr + mn + dt_num).ToString();
+                string strsearch = vFileStaticText + yr + mn + dt_num;
                 DataView view1 = new DataView(dtresult1);
                 view1.RowFilter = "FileName LIKE '%" + strsearch + "%'";
                 if (view1.ToTable().Rows.Count > 0)
@@ -669,8 +653,7 @@ public partial class Reports_PositionFileSpanNSEFO_Auto : System.Web.UI.Page, Sy
     }
     private void BatchFileCall()
     {
-        System.Diagnostics.Process spanProcess = null;
-        spanProcess = new System.Diagnostics.Process();
+        Process spanProcess = new Process();
         spanProcess.StartInfo.FileName = vSpan_BatchFilePath;
         spanProcess.StartInfo.CreateNoWindow = false;
         spanProcess.Start();
